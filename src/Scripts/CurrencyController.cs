@@ -10,6 +10,9 @@ public class CurrencyController : MonoBehaviour
 
     public string currencyID;   
 
+    [SerializeField]
+    string exchangeURL = "https://min-api.cryptocompare.com/data/price";
+
     [HideInInspector]
     public ExchangeRates exchangeRates;
 
@@ -22,7 +25,7 @@ public class CurrencyController : MonoBehaviour
     {
         ClientRequest<ExchangeRates> exchangeRequest = new ClientRequest<ExchangeRates>();
         exchangeRequest.OnResponseSuccess.AddListener(onExchangeReceived.Call);
-        StartCoroutine(exchangeRequest.Get("https://min-api.cryptocompare.com/data/price?fsym=" + currencyID.ToUpper() + "&tsyms=USD,EUR,GBP,CHF,CNY,JPY"));
+        StartCoroutine(exchangeRequest.Get(exchangeURL + "?fsym=" + currencyID.ToUpper() + "&tsyms=USD,EUR,GBP,CHF,CNY,JPY"));
     }
 
     void OnEnable()
