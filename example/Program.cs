@@ -36,9 +36,10 @@ public class Program
         while (true)
         {
             bool running = PlayerLoop.RunFrame();
-            if (Texts() != shown)
+            string texts = Texts();
+            if (texts != shown)
             {
-                shown = Texts();
+                shown = texts;
                 Console.WriteLine(shown);
             }
             if (running)
