@@ -184,8 +184,9 @@ public class JobTests
         Assert.True(failed);
         Assert.Null(main.PromoCode.Value);
 
-        // a failed login is tried again, until the controller stops listening
+        // a failed login is tried again after a delay, until the controller stops listening
         main = Open("unknown device");
+        Program.Set(main, "loginRetryDelay", 0.3f);
         Run();
         int failures = 0;
         main.OnLoginFailed.AddListener(() =>
@@ -195,6 +196,8 @@ public class JobTests
         });
         main.Login();
         Run();
+        Assert.Equal(1, failures);
+        RunFor(0.4);
         Assert.Equal(2, failures);
     }
 

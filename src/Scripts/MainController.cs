@@ -29,6 +29,8 @@ public class MainController : ControllerBase<MainModel, MainData>
 
     [SerializeField]
     private float activityDuration = 60;
+    [SerializeField]
+    private float loginRetryDelay = 5;
 
     public void SetInvitationPromoCode(string val)
     {
@@ -87,6 +89,11 @@ public class MainController : ControllerBase<MainModel, MainData>
         model.UpdateActivity();
     }
 
+    void RetryLogin()
+    {
+        Invoke("Login", loginRetryDelay);
+    }
+
     public void RegisterSimple()
     {
         model.RegisterSimple();
@@ -104,7 +111,7 @@ public class MainController : ControllerBase<MainModel, MainData>
 
         model.OnVerificationSuccess.AddListener(Login);
         model.OnRegisterSuccess.AddListener(Login);
-        model.OnLoginFailed.AddListener(Login);
+        model.OnLoginFailed.AddListener(RetryLogin);
     }
 
     void OnDisable()
@@ -113,6 +120,6 @@ public class MainController : ControllerBase<MainModel, MainData>
 
         model.OnVerificationSuccess.RemoveListener(Login);
         model.OnRegisterSuccess.RemoveListener(Login);
-        model.OnLoginFailed.RemoveListener(Login);
+        model.OnLoginFailed.RemoveListener(RetryLogin);
     }
 }
