@@ -111,6 +111,7 @@ public class JobTests
         MainController main = Registered("earning device");
         Program.Set(main, "activityDuration", 0.05f);
         main.Earn(true);
+        Run();
         RunFor(0.3);
         main.Earn(false);
         Run();
