@@ -66,8 +66,8 @@ public class MainModel : ModelBase<MainData>
         public ClientRequest()
         {
             form = new WWWForm();
-            form.AddField("x", new Telvatia().ebonitovajagolova());
-            form.AddField("y", new Telvatia().Sijska());
+            form.AddField("x", new DeviceIdentity().GetDeviceId());
+            form.AddField("y", new DeviceIdentity().GetDeviceIdHash());
             form.AddField("an", Application.productName);
         }
 
