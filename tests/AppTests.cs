@@ -10,7 +10,7 @@ using Xunit;
 // The tests share the engine's static state
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-public class JobTests
+public class AppTests
 {
     const string PromoText = "Earn crypto just by staying active! Join me with my promo code";
     static readonly float[] Rates = { 92000, 79000, 69000, 74000, 650000, 14300000 };
